@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Web.Http;
 using System.Windows.Forms;
 using Integrador_TEF.controller;
 using Integrador_TEF.util;
