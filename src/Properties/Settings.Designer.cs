@@ -24,5 +24,14 @@ namespace Integrador_TEF.Properties {
                 this["Empresa"] = value;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://sim.vendor.example/")]
+        public string SimUrl {
+            get {
+                return ((string)(this["SimUrl"]));
+            }
+        }
     }
 }

@@ -10,7 +10,7 @@ namespace Integrador_TEF.client
         public HttpResponseMessage EnviaConfirmacao(string texto, string empresa, string venda)
         {
             HttpClient client = new HttpClient();
-            client.BaseAddress = new Uri(@"https://sim.vendor.example/");
+            client.BaseAddress = new Uri(Properties.Settings.Default.SimUrl);
 
 
             client.DefaultRequestHeaders.Accept.Clear();
