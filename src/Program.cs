@@ -94,24 +94,24 @@ namespace Integrador_TEF
         /// <summary>
         /// Realiza o processamento dos arquivos de confirmação do TEF.
         /// </summary>
-        /// <param name="e"></param>
-        private static void ProcessaArquivo(FileInfo e)
+        /// <param name="arquivo"></param>
+        private static void ProcessaArquivo(FileInfo arquivo)
         {
             // Verifica os arquivos de resposta
             try
             {
                
                 // Verifica se é o ARQUIVO DE RESPOSTA TEF
-                if (e.Name.ToLower().Equals("intpos.001"))
+                if (arquivo.Name.ToLower().Equals("intpos.001"))
                 {
                     // Le as propriedades do arquivo de resposta do TEF
                     var simClient = new Integrador_TEF.client.SimClient();
 
                     // The file is read twice: the raw text is forwarded to the sales system as is,
                     // and the line-by-line parse feeds the field lookups.
-                    String text = File.ReadAllText(e.FullName);
+                    String text = File.ReadAllText(arquivo.FullName);
                     Dictionary<string, string> propsReponse = new Dictionary<string, string>();
-                    foreach (var prop in File.ReadAllLines(e.FullName))
+                    foreach (var prop in File.ReadAllLines(arquivo.FullName))
                     {
                         // Each line must hold "key = value". A line with no '=' throws
                         // IndexOutOfRange, and a repeated key throws on Add. Either one ends up in
@@ -129,7 +129,7 @@ namespace Integrador_TEF
                         {
                             // The reply is deleted before the CNF request is written, so the same
                             // reply cannot be confirmed twice.
-                            e.Delete();
+                            arquivo.Delete();
                             TefUtil.EnviarConfirmacaoTef(propsReponse);
                             LaunchBalloonNotification(notifyIcon, "Integrador TEF",
                                 "Pagamento finalizado com sucesso!", ToolTipIcon.Info);
@@ -138,7 +138,7 @@ namespace Integrador_TEF
                         {
                             // If the sales system does not answer 200, the transaction is undone
                             // with an NCN request instead of a CNF.
-                            e.Delete();
+                            arquivo.Delete();
                             TefUtil.EnviarCancelamentoTef(propsReponse);
                         }
                     }
@@ -151,7 +151,7 @@ namespace Integrador_TEF
 
                 // Every file that reaches this point is removed, including .sts files and
                 // non-approved replies. Only files whose processing throws are kept.
-                e.Delete();
+                arquivo.Delete();
 
               
 
