@@ -116,7 +116,7 @@ namespace Integrador_TEF
                         // Each line must hold "key = value". A line with no '=' throws
                         // IndexOutOfRange, and a repeated key throws on Add. Either one ends up in
                         // the catch below, and the file is then left in place for the next tick.
-                        propsReponse.Add(prop.Split('=')[0].Trim(), prop.Split('=')[1].Trim());
+                        propsReponse.Add(prop.Split('=')[0].Trim(), prop.Split(new[] { '=' }, 2)[1].Trim());
                     }
 
 
@@ -124,22 +124,24 @@ namespace Integrador_TEF
                     // shows the text of field 030-000 instead.
                     if (propsReponse["009-000"] == "0")
                     {
-                        var responseMessage = simClient.EnviaConfirmacao(text, Properties.Settings.Default.Empresa, propsReponse["001-000"]);
-                        if (responseMessage.StatusCode == System.Net.HttpStatusCode.OK)
+                        using (var responseMessage = simClient.EnviaConfirmacao(text, Properties.Settings.Default.Empresa, propsReponse["001-000"]))
                         {
-                            // The reply is deleted before the CNF request is written, so the same
-                            // reply cannot be confirmed twice.
-                            arquivo.Delete();
-                            TefUtil.EnviarConfirmacaoTef(propsReponse);
-                            LaunchBalloonNotification(notifyIcon, "Integrador TEF",
-                                "Pagamento finalizado com sucesso!", ToolTipIcon.Info);
-                        }
-                        else
-                        {
-                            // If the sales system does not answer 200, the transaction is undone
-                            // with an NCN request instead of a CNF.
-                            arquivo.Delete();
-                            TefUtil.EnviarCancelamentoTef(propsReponse);
+                            if (responseMessage.StatusCode == System.Net.HttpStatusCode.OK)
+                            {
+                                // The reply is deleted before the CNF request is written, so the same
+                                // reply cannot be confirmed twice.
+                                arquivo.Delete();
+                                TefUtil.EnviarConfirmacaoTef(propsReponse);
+                                LaunchBalloonNotification(notifyIcon, "Integrador TEF",
+                                    "Pagamento finalizado com sucesso!", ToolTipIcon.Info);
+                            }
+                            else
+                            {
+                                // If the sales system does not answer 200, the transaction is undone
+                                // with an NCN request instead of a CNF.
+                                arquivo.Delete();
+                                TefUtil.EnviarCancelamentoTef(propsReponse);
+                            }
                         }
                     }
                     else

@@ -20,7 +20,7 @@ namespace Integrador_TEF.Tests
         const string Api = "http://localhost:8999/tef/";
         const string Sales = "http://localhost:8998/";
         const string Pedido = "{\"Empresa\":\"7\",\"Venda\":\"1001\",\"Nota\":\"55\",\"Valor\":\"1500\",\"TipoCartao\":\"1\"}";
-        const string Approved = "000-000 = CRT\n001-000 = 1001\n002-000 = 55\n003-000 = 1500\n009-000 = 0\n010-000 = REDE\n012-000 = 42\n027-000 = FIN\n030-000 = Aprovada\n999-999 = 0\n";
+        const string Approved = "000-000 = CRT\n001-000 = 1001\n002-000 = 55\n003-000 = 1500\n009-000 = 0\n010-000 = REDE\n012-000 = 42\n027-000 = FIN=1\n030-000 = Aprovada\n999-999 = 0\n";
         static readonly string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Integrador_TEF.exe");
         static readonly HttpClient http = new HttpClient();
         readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
@@ -148,7 +148,7 @@ namespace Integrador_TEF.Tests
             }
             Until(() => File.ReadAllText(Request).StartsWith("000-000 = " + request));
             Assert.False(File.Exists(Path.Combine(Resp, "intpos.001")));
-            Assert.Equal("000-000 = " + request + "\n001-000 = 1001\n002-000 = 55\n010-000 = REDE\n012-000 = 42\n027-000 = FIN\n999-999 = 0\n", File.ReadAllText(Request));
+            Assert.Equal("000-000 = " + request + "\n001-000 = 1001\n002-000 = 55\n010-000 = REDE\n012-000 = 42\n027-000 = FIN=1\n999-999 = 0\n", File.ReadAllText(Request));
         }
 
         [Fact]

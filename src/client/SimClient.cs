@@ -9,16 +9,19 @@ namespace Integrador_TEF.client
     {
         public HttpResponseMessage EnviaConfirmacao(string texto, string empresa, string venda)
         {
-            HttpClient client = new HttpClient();
-            client.BaseAddress = new Uri(Properties.Settings.Default.SimUrl);
+            using (HttpClient client = new HttpClient())
+            {
+                client.BaseAddress = new Uri(Properties.Settings.Default.SimUrl);
 
 
-            client.DefaultRequestHeaders.Accept.Clear();
-            client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("text/plain"));
+                client.DefaultRequestHeaders.Accept.Clear();
+                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("text/plain"));
 
-            // Empresa and venda are concatenated into the query string without URL-encoding. The
-            // call blocks on Result until the sales system answers.
-            return client.PostAsync("rest/integracaoTef/confirmacao?empresa=" + empresa + "&venda=" + venda, new StringContent(texto, Encoding.UTF8, "text/plain")).Result;
+                // Empresa and venda are concatenated into the query string without URL-encoding. The
+                // call blocks on Result until the sales system answers, and the caller disposes the
+                // response.
+                return client.PostAsync("rest/integracaoTef/confirmacao?empresa=" + empresa + "&venda=" + venda, new StringContent(texto, Encoding.UTF8, "text/plain")).Result;
+            }
         }
 
 
